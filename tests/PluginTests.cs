@@ -9,7 +9,7 @@ public class PluginTests
     public void LoadRegistersTheCardAndWritesTheDefaults()
     {
         World.Load();
-        Assert.Equal("Trick or Treat (cyvolio.halloween) artwork 128x128", World.Run("cards"));
+        Assert.Contains("Trick or Treat (cyvolio.halloween) artwork 128x128", World.Run("cards").Split('\n'));
         var settings = File.ReadAllLines("BepInEx/config/cyvolio.halloween.cfg").Where(l => l.Contains(" = ")).ToArray();
         Assert.Equal(new[] { "Enabled = True", "CardDecorations = True", "MenuDecorations = True", "SpookyMenuAmbience = False", "Enabled = True", "TreatChancePercent = 65", "RefillSeconds = 10" }, settings);
     }

@@ -53,6 +53,7 @@ public static class Launcher
         // BepInEx puts every plug-in on one manager object, a soft dependency before its dependant.
         var manager = new GameObject("BepInEx_Manager");
         manager.AddComponent<CorePlugin>();
+        manager.AddComponent<SlipSkid.RaceWorkshop.WorkshopPlugin>();
         plugin = manager.AddComponent<CyvoLio.Halloween.Plugin>();
     }
 
@@ -71,13 +72,53 @@ public static class Launcher
                 case "state" when a.Length == 2: GameManager.instance.state = a[1] == "race" ? GameManager.GameState.RACING : GameManager.GameState.IN_MENU; return "";
                 case "host" when a.Length == 2: NetworkManager.Singleton.Port = int.Parse(a[1]); return NetworkManager.Singleton.StartHost() ? "hosting on port " + a[1] : "";
                 case "join" when a.Length == 2: NetworkManager.Singleton.Port = int.Parse(a[1]); return NetworkManager.Singleton.StartClient() ? "joined as client " + NetworkManager.Singleton.LocalClientId : "";
+                case "player" when a.Length >= 2: AddPlayer(int.Parse(a[1])).IsOwner = a.Length > 2 && a[2] == "local"; return "";
+                case "drive" when a.Length >= 4: return Drive(Find(a[1]).controller, Number(a[2]), Number(a[3]), a.Length > 4 ? Number(a[4]) : 10);
+                case "die" when a.Length == 2: Find(a[1]).lives.Value--; Find(a[1]).isDead.Value = true; return "";
+                case "respawn" when a.Length == 2: Find(a[1]).isDead.Value = false; return "";
+                case "place" when a.Length >= 4: return Place(a);
                 case "cards": return string.Join("\n", CoreCards.Cards.Select(c => c.Name + " (" + c.ModuleId + ") artwork " + (c.Artwork ? c.Artwork.width + "x" + c.Artwork.height : "none")));
                 case "show": return Show(line.Substring(line.IndexOf("show") + 4).Trim());
                 case "quit": UnityEngine.Object.Destroy(plugin); Frames(1); return Show("");
             }
         }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is NullReferenceException) { return "error: " + e.Message; }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is InvalidOperationException) { return "error: " + e.Message; }
         return "unknown command: " + line;
+    }
+
+    static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+    static PlayerInfo Find(string n) => GameManager.Players.First(p => p && p.playerIndex.Value == int.Parse(n));
+
+    /// <summary>A player with a car: the physics sphere with its Rigidbody, the car body as its child.</summary>
+    static PlayerInfo AddPlayer(int n)
+    {
+        var player = GameManager.Players.FirstOrDefault(p => p && p.playerIndex.Value == n);
+        if (player) return player;
+        var controller = new GameObject("Car " + n).AddComponent<SphereCarController>(); controller.gameObject.AddComponent<Rigidbody>();
+        controller.transform.position = new Vector3(n * 4, controller.SphereRadius, 0);
+        controller.car = new GameObject("Car body " + n).transform; controller.car.SetParent(controller.transform, false);
+        player = new GameObject("Player " + n).AddComponent<PlayerInfo>(); player.playerIndex.Value = n;
+        player.controller = controller; controller.player = player; GameManager.Players.Add(player);
+        return player;
+    }
+
+    /// <summary>Turns the car toward X Z and sets it going at SPEED; it keeps going past the point.</summary>
+    static string Drive(SphereCarController car, float x, float z, float speed)
+    {
+        var heading = new Vector3(x, car.transform.position.y, z) - car.transform.position;
+        if (heading.sqrMagnitude > 0) car.transform.rotation = Quaternion.LookRotation(heading, Vector3.up);
+        car.GetComponent<Rigidbody>().velocity = car.transform.forward * speed; return "";
+    }
+
+    /// <summary>place CARD X Z [OWNER]: the card's name may hold spaces, so the numbers are read from the end.</summary>
+    static string Place(string[] a)
+    {
+        int numbers = a.Length > 4 && int.TryParse(a[^1], out _) && float.TryParse(a[^3], NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? 3 : 2;
+        string name = string.Join(" ", a.Skip(1).Take(a.Length - 1 - numbers));
+        var card = CoreCards.Cards.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
+        if (card == null) return "no card " + name;
+        var placed = CoreCards.Place(card, new Vector3(Number(a[a.Length - numbers]), 0, Number(a[a.Length - numbers + 1])), numbers == 3 ? int.Parse(a[^1]) : 0);
+        return "placed " + card.Name + " " + placed.Obstacle.NetworkObjectId;
     }
 
     static string Click(string text)
