@@ -75,7 +75,7 @@ namespace CyvoLio.Halloween
             return roll<Math.Max(0,Math.Min(100,chance)) ? 0 : 1+(trick%2);
         }
 
-        internal static double Duration(int kind) { return kind==(int)Candy.Kind.Ghost ? 4 : 5; }
+        internal static double Duration(int kind) { return kind==(int)Candy.Kind.Sticky ? 4 : 5; }
 
         /// <summary>
         /// Collection is allowed from the exact ready time onward.

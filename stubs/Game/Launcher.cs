@@ -150,6 +150,7 @@ public static class Launcher
                 case RawImage x: s.Append(" picture " + (x.texture ? x.texture.name : "none") + " " + x.rectTransform.sizeDelta + " " + x.color); break;
                 case Canvas x: s.Append(" canvas " + x.sortingOrder); break;
                 case AudioSource x when x.isPlaying: s.Append(string.Format(CultureInfo.InvariantCulture, " playing \"{0}\" {1}s {2}Hz {3} samples volume {4}{5}", x.clip.name, x.clip.length, x.clip.frequency, x.clip.samples, x.volume, x.loop ? " loop" : "")); break;
+                case CyvoLio.Halloween.Candy: s.Append(" candy"); break;
                 case Rigidbody x: s.Append(" speed " + x.velocity.magnitude.ToString("0.00", CultureInfo.InvariantCulture)); break;
             }
         lines.Add(s.ToString());
