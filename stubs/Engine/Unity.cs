@@ -95,8 +95,6 @@ namespace UnityEngine
         public Vector3 localPosition, localScale = Vector3.one;
         public Quaternion localRotation = Quaternion.identity;
         public Transform parent { get => up_; set => SetParent(value); }
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -338,11 +336,8 @@ namespace UnityEngine
         public void SetColor(string p, Color c) => values[p] = c;
         public Color GetColor(string p) => values.TryGetValue(p, out var v) && v is Color c ? c : default;
         public void SetFloat(string p, float f) => values[p] = f;
-        public float GetFloat(string p) => values.TryGetValue(p, out var v) && v is float f ? f : 0;
         public void SetInt(string p, int i) => values[p] = (float)i;
-        public int GetInt(string p) => (int)GetFloat(p);
         public void EnableKeyword(string k) => keywords.Add(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
         public Color color { get => GetColor(HasProperty("_BaseColor") ? "_BaseColor" : "_Color"); set => SetColor(HasProperty("_BaseColor") ? "_BaseColor" : "_Color", value); }
     }
 
@@ -351,8 +346,6 @@ namespace UnityEngine
         internal Dictionary<string, Color> colors = new Dictionary<string, Color>();
         public bool isEmpty => colors.Count == 0;
         public void Clear() => colors.Clear();
-        public void SetColor(string p, Color c) => colors[p] = c;
-        public Color GetColor(string p) => colors.TryGetValue(p, out var c) ? c : default;
     }
 
     public class Renderer : Component
@@ -408,7 +401,6 @@ namespace UnityEngine
         Color[] pixels;
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; pixels = new Color[width * height]; }
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         // Unity uploads the pixels to the GPU here; there is no GPU.
         public void Apply() { }
     }
