@@ -108,7 +108,6 @@ namespace BepInEx.Configuration
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             var text = entries.GroupBy(e => e.Section).Select(g => "[" + g.Key + "]\n" + string.Concat(g.Select(e => "\n## " + e.Description.Description + "\n" + e.Key + " = " + Convert.ToString(e.Boxed, CultureInfo.InvariantCulture) + "\n")));
             File.WriteAllText(path, string.Join("\n", text));
-            foreach (var e in entries) saved[(e.Section, e.Key)] = Convert.ToString(e.Boxed, CultureInfo.InvariantCulture);
         }
     }
 }
