@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using CyvoLio.Halloween;
 using CyvoLio.PickupLifecycle;
 using Game;
@@ -50,6 +53,39 @@ public class TreatTests
         Assert.Single(World.Show("Halloween candies"));
         Enter();
         Assert.True(HasCandy);
+    }
+
+    [Fact]
+    public void AJoinedClientGetsTheHostsCandyOnItsOwnCar()
+    {
+        // The host is the start itself, in a process of its own with its own working folder.
+        var folder = Path.Combine(Path.GetTempPath(), "halloween-tests", Path.GetRandomFileName()); Directory.CreateDirectory(folder);
+        var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Game.dll")) { WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true };
+        using var host = Process.Start(start);
+        // The host logs too, so its answers are read past the log lines.
+        string Answer(string prefix) { string line; while ((line = host.StandardOutput.ReadLine()) != null && !line.StartsWith(prefix)) { } return line; }
+        try
+        {
+            host.StandardInput.WriteLine("host 7823\nplayer 0 local\nplayer 1\nstate race\nplace Trick or Treat 0 10"); host.StandardInput.Flush();
+            Assert.Equal("hosting on port 7823", Answer("hosting"));
+            World.Load();
+            Assert.StartsWith("joined as client", World.Run("join 7823"));
+            World.Run("player 0"); World.Run("player 1 local"); World.Run("state race");
+            // Wait until the host has placed its bucket too, so both give it the same id.
+            Assert.StartsWith("placed Trick or Treat", Answer("placed"));
+            World.Run("place Trick or Treat 0 10");
+            World.Run("drive 1 0 10 20");
+            var car = GameManager.Players[1].controller;
+            for (var clock = Stopwatch.StartNew(); !car.GetComponent<Candy>() && clock.ElapsedMilliseconds < 10000; Thread.Sleep(20)) Launcher.Frames(1);
+            Assert.NotNull(car.GetComponent<Candy>());
+            World.Run("key f8");
+            Assert.Equal("not interactable: Treat chance", World.Run("click Treat chance"));
+        }
+        finally
+        {
+            host.StandardInput.WriteLine("quit"); host.StandardInput.Flush();
+            if (!host.WaitForExit(5000)) host.Kill();
+        }
     }
 
     [Fact]
