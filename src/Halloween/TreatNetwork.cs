@@ -99,8 +99,8 @@ namespace CyvoLio.Halloween
         {
             var p = Plugin.Instance; double now = Now;
             ulong id = asked.buckets?.FirstOrDefault()?.id ?? 0;
-            bool placed = FindObjectsOfType<CandyBucket>().Any(b => b.Id == id && b.Placed);
             if (!p.Enabled.Value || !p.Gameplay.Value || !CyvoLio.ExtendedCore.CoreGame.IsState(Game.GameManager.GameState.RACING)) return;
+            bool placed = FindObjectsOfType<CandyBucket>().Any(b => b.Id == id && b.Placed);
             if (!CandyRules.CanCollect(placed, true, false, buckets.TryGetValue(id, out var ready) ? ready : 0, now) || !lives.Allows(asked.player, asked.life)) return;
             int kind = CandyRules.Outcome(UnityEngine.Random.Range(0, 100), p.TreatChance.Value, UnityEngine.Random.Range(0, 100));
             // A new candy replaces the player's current one.
