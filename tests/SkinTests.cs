@@ -79,6 +79,8 @@ public class SkinTests
         Assert.Equal(new[] { true, true, false }, World.Show("Depot label").Select(l => l.Contains("hidden")));
         UnityEngine.Object.FindObjectsOfType<WorkshopObject>().Single(d => d.kind == 2).SetDepotKind(1); Launcher.Frames(1);
         Assert.All(World.Show("Depot label"), l => Assert.Contains("hidden", l));
+        UnityEngine.Object.FindObjectsOfType<WorkshopObject>().Single(d => d.kind == 0).SetDepotKind(2); Launcher.Frames(1);
+        Assert.Equal(new[] { false, true, true }, World.Show("Depot label").Select(l => l.Contains("hidden")));
 
         World.Run("place Hot Potato 0 30");
         World.Run("place Holographic Bomb 10 30");

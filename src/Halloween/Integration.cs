@@ -72,12 +72,13 @@ internal static class Integration {
         // The pumpkin goes on the pad's hologram, not on the pad itself, and only when card is 0.
         // A missing field reads as -1. The duplicate check happens in the recursive call.
         if (kind=="potatoPad") { if ((int)(Field(source,"card")??-1)==0 && Field(source,"hologram") is GameObject h && h) Apply(h.transform,"pumpkin"); return; }
+        // Only depot kinds 0 and 1 are decorated. Because SetDepotKind is also hooked, a depot is
+        // checked again once its kind is set: one skipped at Init gets its skin, and one set to
+        // another kind loses it.
+        if (kind=="depot") { var depotKind=(int)(Field(source,"kind")??-1); if (depotKind!=0 && depotKind!=1) { if (t.GetComponent<HalloweenSkin>() is {} old && old) UnityEngine.Object.Destroy(old); return; } }
         // Only one skin is allowed per transform. Both Init and SetDepotKind reach this point for
         // the same object.
         if (t.GetComponent<HalloweenSkin>()) return;
-        // Only depot kinds 0 and 1 are decorated. Because SetDepotKind is also hooked, a depot
-        // skipped at Init is checked again once its kind is set.
-        if (kind=="depot") { var depotKind=(int)(Field(source,"kind")??-1); if (depotKind!=0 && depotKind!=1) return; }
         // If Build throws, the skin is destroyed. Its OnDestroy then puts back any renderers
         // already tinted and removes any roots already made.
         var skin=t.gameObject.AddComponent<HalloweenSkin>();

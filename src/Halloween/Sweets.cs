@@ -79,6 +79,9 @@ namespace CyvoLio.Halloween
                 heading.y=0;
                 if (heading.sqrMagnitude>.001f)
                     g.rotation=Quaternion.LookRotation(heading,Vector3.up);
+                // Without a heading, keep the last facing but drop last frame's roll, so the roll
+                // can't build up.
+                else g.rotation=Quaternion.LookRotation(g.forward,Vector3.up);
                 // Barrel roll only around its local nose/tail axis.
                 g.localRotation*=Quaternion.Euler(0,0,Mathf.Sin(t*1.5f+a)*18);
             }
