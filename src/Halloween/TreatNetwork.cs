@@ -41,7 +41,7 @@ namespace CyvoLio.Halloween
             }
             if (registered != net) { net.CustomMessagingManager.RegisterNamedMessageHandler(Channel, Receive); registered = net; }
             if (net.IsServer) Rule();
-            foreach (var e in kept?.effects ?? new CandyEffect[0])
+            foreach (var e in kept?.effects ?? System.Array.Empty<CandyEffect>())
             {
                 var car = Game.GameManager.Players.FirstOrDefault(p => p && p.playerIndex.Value == e.player)?.controller;
                 if (car && !car.GetComponents<Candy>().Any(c => c.Effect.kind == e.kind && c.Effect.until == e.until)) car.gameObject.AddComponent<Candy>().Init(e);
