@@ -172,7 +172,7 @@ public sealed class HalloweenSkin : UnityEngine.MonoBehaviour {
                     if (rays!=null) foreach (var ray in rays) {
                         var raw=Integration.Field(ray,"rayHitObject");
                         var beamTransform=raw is UnityEngine.GameObject beamObject?beamObject.transform:raw is UnityEngine.Component beamComponent?beamComponent.transform:null;
-                        if (beamTransform && ((UnityEngine.Object)r.transform==(UnityEngine.Object)beamTransform || r.transform.IsChildOf(beamTransform))) isBeam=true;
+                        if (beamTransform && (r.transform==beamTransform || r.transform.IsChildOf(beamTransform))) isBeam=true;
                     }
                     if (!isBeam) Tint(r,Art.Bone,true);
                 }

@@ -1,7 +1,5 @@
 using System;
-using Obstacles;
 using UnityEngine;
-using UnityEngine.InputSystem;
 
 namespace CyvoLio.Halloween
 {
