@@ -33,8 +33,8 @@ namespace CyvoLio.Halloween
                 mat.SetInt("_ZWrite", 0);
                 mat.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
                 mat.EnableKeyword("_ALPHABLEND_ON");
-                // 3000 is Unity's Transparent queue, drawn after opaque geometry.
-                mat.renderQueue = 3000;
+                // Unity's Transparent queue is drawn after opaque geometry.
+                mat.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
             }
             return mat;
         }

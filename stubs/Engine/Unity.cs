@@ -438,6 +438,7 @@ namespace UnityEngine
 namespace UnityEngine.Rendering
 {
     public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
+    public enum RenderQueue { Transparent = 3000 }
 }
 
 namespace UnityEngine.Events
