@@ -1,6 +1,4 @@
 using System;
-using HarmonyLib;
-using Unity.Netcode;
 using UnityEngine;
 
 namespace CyvoLio.Halloween
@@ -38,11 +36,11 @@ namespace CyvoLio.Halloween
             for(int i=0;i<bubbles.Length;i++)
             {
                 // Radius cycles 0.12, 0.24, 0.36, 0.48 with i % 4.
-                float group=i*2.39996f,angle=group+t*(.13f+i*.015f),radius=.12f+(i%4)*.12f;
+                float phase=i*2.39996f,angle=phase+t*(.13f+i*.015f),radius=.12f+(i%4)*.12f;
                 // Height bobs between 1 and 1.3.
-                bubbles[i].localPosition=new Vector3(Mathf.Cos(angle)*radius,1+.15f*(1+Mathf.Sin(t*(1.1f+i*.12f)+group)),Mathf.Sin(angle)*radius);
+                bubbles[i].localPosition=new Vector3(Mathf.Cos(angle)*radius,1+.15f*(1+Mathf.Sin(t*(1.1f+i*.12f)+phase)),Mathf.Sin(angle)*radius);
                 // Scale pulses by up to 12% around the stored size.
-                bubbles[i].localScale=Vector3.one*bubbleSizes[i]*(1+Mathf.Sin(t*.8f+group)*.12f);
+                bubbles[i].localScale=Vector3.one*bubbleSizes[i]*(1+Mathf.Sin(t*.8f+phase)*.12f);
             }
             for(int i=0;i<flames.Length;i++)
             {
