@@ -330,7 +330,7 @@ namespace UnityEngine
         public Material(Shader shader)
         {
             this.shader = shader ?? throw new ArgumentNullException(nameof(shader)); name = shader.name;
-            foreach (var p in shader.properties) values[p] = p == "_EmissionColor" ? Color.black : p.EndsWith("Color") ? (object)Color.white : 0f;
+            foreach (var p in shader.properties) values[p] = p == "_EmissionColor" ? Color.black : p.EndsWith("Color") ? Color.white : 0f;
         }
         public bool HasProperty(string p) => shader.properties.Contains(p);
         public void SetColor(string p, Color c) => values[p] = c;
